@@ -191,7 +191,7 @@ namespace MMEDICA
                       Console.WriteLine("Object disposed.");
                   }
                   _resource = null;
-                  _disposed = true; ;
+                  _disposed = true;
               }
         }
         #endregion
